@@ -48,12 +48,13 @@ public static class Program
         string line;
         while ((line = Console.ReadLine()) != null)
         {
-            if (line.Trim() == "e" || line.Trim() == "hold")
+            string command = line.Trim();
+            if (command == "e" || command == "hold")
             {
-                target.Interact(player, line.Trim() == "hold", false);
+                target.Interact(player, command == "hold", false);
             }
 
-            Console.WriteLine($"> {line.Trim()}: {((Hoverable)target).GetHoverText().Replace("\n", " ")} | light {light.color} intensity {light.intensity} on {light.enabled}"
+            Console.WriteLine($"> {command}: {((Hoverable)target).GetHoverText().Replace("\n", " ")} | light {light.color} intensity {light.intensity} on {light.enabled}"
                 + $" | bulb emission {bulb.GetColor("_EmissionColor")}");
         }
     }
