@@ -186,14 +186,6 @@ namespace BrareNix
                 new[] { new RequirementConfig("RWc_Deer", 100, 0, true) },
                 "A Syrino exterior relic.", 0),
 
-            new RelicRegistration("RWE_ItalianCypress5", "Italian Cypress 5",
-                new[] { new RequirementConfig("RWc_Deer", 25, 0, true) },
-                "A Syrino exterior relic.", 0),
-
-            new RelicRegistration("RWE_ItalianCypress6", "Italian Cypress 6",
-                new[] { new RequirementConfig("RWc_Deer", 100, 0, true) },
-                "A Syrino exterior relic.", 0),
-
             new RelicRegistration("RWE_SM_ItalianCypress_Growing_A", "Italian Cypress Growing A",
                 new[] { new RequirementConfig("RWc_Deer", 10, 0, true) },
                 "A Syrino exterior relic.", 0),

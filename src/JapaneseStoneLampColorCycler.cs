@@ -14,6 +14,7 @@ namespace BrareNix
         private Piece m_piece;
         private readonly List<Light> lights = new List<Light>();
         private readonly List<Material> materials = new List<Material>();
+        private readonly List<Material> instancedMaterials = new List<Material>();
 
         private readonly List<Color> colors = new List<Color>
         {
@@ -68,6 +69,7 @@ namespace BrareNix
                 // renderer.materials gives this renderer its own material instances, so tinting
                 // them changes only this lantern and not others that share the material.
                 Material[] instances = renderer.materials;
+                instancedMaterials.AddRange(instances);
 
                 // Slot i of sharedMaterials and of materials refer to the same material slot. The
                 // name is tested on the shared one and the matching instance is tinted. The loop
@@ -90,6 +92,16 @@ namespace BrareNix
                         materials.Add(instanceMaterial);
                     }
                 }
+            }
+        }
+
+        private void OnDestroy()
+        {
+            // The copies that renderer.materials made are not freed with the lantern, so they are
+            // destroyed here, tinted or not.
+            foreach (Material material in instancedMaterials)
+            {
+                Destroy(material);
             }
         }
 

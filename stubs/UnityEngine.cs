@@ -13,6 +13,7 @@ namespace UnityEngine
     public class Object
     {
         private string objectName = "";
+        private bool destroyed;
 
         public virtual string name
         {
@@ -22,7 +23,15 @@ namespace UnityEngine
 
         public static implicit operator bool(Object exists)
         {
-            return !ReferenceEquals(exists, null);
+            return !ReferenceEquals(exists, null) && !exists.destroyed;
+        }
+
+        public static void Destroy(Object target)
+        {
+            if (!ReferenceEquals(target, null))
+            {
+                target.destroyed = true;
+            }
         }
     }
 
