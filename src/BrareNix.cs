@@ -330,10 +330,9 @@ namespace BrareNix
             // Japanese lantern bulb color cycler. No-op on non-lantern prefabs.
             JapaneseStoneLampColorCycler.AttachTo(prefab);
 
-            // Placement/destruction effects, added only when the game prefabs exist.
+            // Placement/destruction effects, added only when the game prefabs exist. If
+            // ZNetScene.instance is null, every lookup yields null and the effect lists stay empty.
             GameObject placeDustVfx = ZNetScene.instance?.GetPrefab("vfx_Place_wood");
-            // If ZNetScene.instance is null, every lookup yields null and the effect lists stay
-            // empty.
             GameObject placeSfx = ZNetScene.instance?.GetPrefab("sfx_build_hammer_wood");
             GameObject destroyedVfx = ZNetScene.instance?.GetPrefab("vfx_destroyed");
             GameObject destroyedSfx = ZNetScene.instance?.GetPrefab("sfx_wood_break");
@@ -398,10 +397,9 @@ namespace BrareNix
             destroyedEffect.m_effectPrefabs = destroyedEffects.ToArray();
             wearNTear.m_destroyedEffect = destroyedEffect;
 
-            // Optional icon, only if the bundle contains a Sprite with the same name.
-            Sprite icon = bundle.LoadAsset<Sprite>(reg.PrefabName);
-            // The icon is set only when the bundle holds a Sprite with this exact name. Otherwise
+            // Optional icon, only if the bundle contains a Sprite with the same name. Otherwise
             // the prefab keeps whatever icon it already had.
+            Sprite icon = bundle.LoadAsset<Sprite>(reg.PrefabName);
             if (icon != null)
             {
                 piece.m_icon = icon;
