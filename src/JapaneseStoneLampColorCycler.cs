@@ -13,7 +13,7 @@ namespace BrareNix
         /// </summary>
         private Piece m_piece;
         private readonly List<Light> lights = new List<Light>();
-        private readonly List<Material> materials = new List<Material>();
+        private readonly List<Material> bulbMaterials = new List<Material>();
         private readonly List<Material> instancedMaterials = new List<Material>();
 
         private readonly List<Color> colors = new List<Color>
@@ -89,7 +89,7 @@ namespace BrareNix
 
                     if (instanceMaterial != null)
                     {
-                        materials.Add(instanceMaterial);
+                        bulbMaterials.Add(instanceMaterial);
                     }
                 }
             }
@@ -169,7 +169,7 @@ namespace BrareNix
                 light.enabled = true;
             }
 
-            foreach (Material material in materials)
+            foreach (Material material in bulbMaterials)
             {
                 if (material == null)
                 {
@@ -195,7 +195,7 @@ namespace BrareNix
                 light.enabled = false;
             }
 
-            foreach (Material material in materials)
+            foreach (Material material in bulbMaterials)
             {
                 if (material == null)
                 {
